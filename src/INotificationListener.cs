@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface INotificationListener
+{
+    void OnTokenReady( string _Token );
+}

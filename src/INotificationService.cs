@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface INotificationService
+{
+    void Start( INotificationListener _Listener );
+    void Stop();
+}
