@@ -24,12 +24,16 @@ public class TMPFontSelector : MonoBehaviour
 		if (LanguageCode == "turkish")
 		{
 			Font = Resources.Load<TMP_FontAsset>("TMPFonts/DJBHollySerif_SDF");
+			Mats = TurkishMats;
+			AutoMaxSize = TurkishMaxSize;
 		}
 			
 		
 		if (LanguageCode == "es")
 		{
 			Font = Resources.Load<TMP_FontAsset>("TMPFonts/Komika_Latin_SDF");
+			Mats = LatinMats;
+			AutoMaxSize = LatinMaxSize;
 		}
 
 		if (Font != null)

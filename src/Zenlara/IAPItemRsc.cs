@@ -20,7 +20,8 @@ namespace Zenlara
             INVALID,
             CONSUMABLE,
             UNIQUE,
-            OFFER
+            OFFER,
+            SUBSCRIPTION
         };
 
         public EItemType ItemType;

@@ -25,6 +25,10 @@ namespace Zenlara.Ads {
 			COUNT
 		}
 
+		public string AppodealAppKey;
+		public string AdDealsAppId;
+		public string AdDealsAppSecret;
+
 		/// <summary>
 		/// Stays null until ExplicitStart creates it; a provider can only be used once it is stored
 		/// under its enum key here.
@@ -53,6 +57,8 @@ namespace Zenlara.Ads {
 			}
 
 			m_Providers = new Dictionary<AdProvider, IAdProvider> ();
+			m_Providers.Add (AdProvider.APPODEAL, new AppodealProvider (AppodealAppKey));
+			m_Providers.Add (AdProvider.ADDEALS, new AdDealsProvider (AdDealsAppId, AdDealsAppSecret));
 
 			CacheInterstitial ();
 			CacheRewarded ();

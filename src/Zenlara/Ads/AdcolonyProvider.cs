@@ -118,6 +118,32 @@ namespace Zenlara.Ads
 			return m_Rewarded && AdColony.IsV4VCAvailable(m_RewardZone);
 		}
 
+		public void CacheNonSkippableVideo()
+		{
+		}
+		
+		public void ShowNonSkippableVideo()
+		{
+		}
+
+		public bool IsNonSkippableVideoReady()
+		{
+			return false;
+		}
+
+		public void CacheSkippableVideo()
+		{
+		}
+
+		public void ShowSkippableVideo()
+		{
+		}
+
+		public bool IsSkippableVideoReady()
+		{
+			return false;
+		}
+
 		private void OnV4VCResult(bool success, string name, int amount)
 		{
 			m_RewardedHandler(success, name, amount, m_RewardData);

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Zenlara.Ads
 {
-	public class AppodealProvider
+	public class AppodealProvider : IAdProvider
 	{
 		public AppodealProvider(string _AppKey)
 		{

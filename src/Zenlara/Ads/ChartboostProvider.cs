@@ -72,5 +72,31 @@ namespace Zenlara.Ads
 		{			
 			return false;
 		}
+
+		public void CacheNonSkippableVideo()
+		{
+		}
+		
+		public void ShowNonSkippableVideo()
+		{
+		}
+
+		public bool IsNonSkippableVideoReady()
+		{
+			return false;
+		}
+
+		public void CacheSkippableVideo()
+		{
+		}
+
+		public void ShowSkippableVideo()
+		{
+		}
+
+		public bool IsSkippableVideoReady()
+		{
+			return false;
+		}
 	}
 }
