@@ -363,7 +363,7 @@ namespace Zenlara
                 {
                     var _host = m_RPCAddress.Replace( "http://", string.Empty );
                     _host = _host.Replace( "https://", string.Empty );
-                    _host = _host.Split( '/' )[ 0 ];
+                    _host = _host.Split( '/' )[ 0 ].Split( ':' )[ 0 ];
                     var addrs = Dns.GetHostAddresses( _host );
                     if ( addrs.Length > 0 )
                     {
