@@ -139,13 +139,13 @@ public static class Program
                 { "paywall", c.paywall }, { "the end", c.theEnd }, { "thumbs", c.thumbPanel }, { "tutorial hand", c.tutoHand },
                 { "context menu", c.contextMenuController.menuPanel }, { "loading", c.loading }
             };
-            parts.Add("shown: " + string.Join(", ", shown.Where(s => s.Value.activeInHierarchy).Select(s => s.Key)));
-            parts.Add("fx: " + string.Join(", ", c.fxContainer.transform.Cast<Transform>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.name)));
+            parts.Add("shown: " + List(shown.Where(s => s.Value.activeInHierarchy).Select(s => s.Key)));
+            parts.Add("fx: " + List(c.fxContainer.transform.Cast<Transform>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.name)));
         }
         SoundManager sound = UnityEngine.Object.FindObjectOfType<SoundManager>();
         if (sound != null && sound.IsReady)
         {
-            parts.Add("playing: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name + (a.mute ? " (muted)" : ""))));
+            parts.Add("playing: " + List(UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name + (a.mute ? " (muted)" : ""))));
             parts.Add("muted: music " + sound.IsMusicMuted() + ", sfx " + sound.IsSFXMuted() + ", voice " + sound.IsVoiceMuted());
         }
         if (EngineHost.GuiDrawn.Count > 0)
@@ -154,5 +154,10 @@ public static class Program
             parts.Add("opened: " + string.Join(", ", EngineHost.OpenedURLs.Skip(s_UrlsShown)));
         s_UrlsShown = EngineHost.OpenedURLs.Count;
         return string.Join(" | ", parts);
+    }
+
+    static string List(IEnumerable<string> items)
+    {
+        return items.Any() ? string.Join(", ", items) : "none";
     }
 }

@@ -69,7 +69,6 @@ namespace UnityEngine
         }
 
         public Vector2 mainTextureOffset { get; set; }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } }
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
         public Texture GetTexture(string name) { Texture t; return m_Textures.TryGetValue(name, out t) ? t : null; }
     }
@@ -167,11 +166,6 @@ namespace UnityEngine
         {
             string file = Directory.GetFiles(m_Folder).FirstOrDefault(f => string.Equals(Path.GetFileNameWithoutExtension(f), name, StringComparison.OrdinalIgnoreCase));
             return new AssetBundleRequest { asset = file == null ? null : Resources.FromFile(file, type), m_Done = true, m_Progress = 1f };
-        }
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            m_Destroyed = true;
         }
     }
 

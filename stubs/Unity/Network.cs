@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : IDisposable
+    public class WWW
     {
         static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         readonly Task m_Task;
@@ -51,10 +51,6 @@ namespace UnityEngine
             {
                 error = e.InnerException != null ? e.InnerException.Message : e.Message;
             }
-        }
-
-        public void Dispose()
-        {
         }
     }
 

@@ -234,7 +234,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) { Runtime.StopCoroutines(this, methodName); }
-        public void StopAllCoroutines() { Runtime.StopCoroutines(this, null); }
 
         public void Invoke(string methodName, float time) { Runtime.Invoke(this, methodName, time); }
     }

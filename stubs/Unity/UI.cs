@@ -85,7 +85,7 @@ namespace UnityEngine
 
     public class GUIStyleState
     {
-        public Color textColor = Color.white;
+        public Color textColor = new Color(1, 1, 1);
         public Texture2D background;
     }
 
