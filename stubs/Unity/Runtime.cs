@@ -130,7 +130,7 @@ namespace UnityEngine
                 return;
             if (mb.m_Enabled)
                 Send(mb, "OnDisable");
-            s_Coroutines.RemoveAll(co => { if (co.m_Owner == mb) co.m_Done = true; return co.m_Owner == mb; });
+            StopCoroutines(mb, null);
         }
 
         static List<GameObject> Subtree(GameObject go)
@@ -322,7 +322,7 @@ namespace UnityEngine
                 object y = top.Current;
                 co.m_Wait = null;
                 co.m_Frame = s_Frame + 1;
-                if (y is IEnumerator && !(y is WWW))
+                if (y is IEnumerator)
                 {
                     IEnumerator nested = (IEnumerator)y;
                     if (co.m_Stack.Contains(nested))
