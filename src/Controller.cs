@@ -161,6 +161,12 @@ public class Controller : MonoBehaviour
 		// Init Pages Prefabs (recto & verso)
 		InitPages();
 
+        if(!LocalisedText.Instance.IsInitialized())
+        {
+            Debug.Log("Controller LocalisedText Init");
+            LocalisedText.Instance.Init("en", true);
+        }
+
         // Toggle voice
         if (hasVoices)
         {
@@ -192,12 +198,6 @@ public class Controller : MonoBehaviour
 
         // FirstStart
         StartBook(Book.lastPageUnlocked);
-
-        if(!LocalisedText.Instance.IsInitialized())
-        {
-            Debug.Log("Controller LocalisedText Init");
-            LocalisedText.Instance.Init("en", true);
-        }
 
         LocalisedText.Instance.SetTag("page", book.pages.Count.ToString());
         LocalisedText.Instance.SetTag("star", book.StarsToDiscover().ToString());

@@ -82,6 +82,14 @@ public class SwipeDetector : MonoBehaviour
         {
             RightSwipe();
         }
+        else if (currentSwipe.y > pixelToSwipeVertical && UpSwipe != null)
+        {
+            UpSwipe();
+        }
+        else if (currentSwipe.y < -pixelToSwipeVertical && DownSwipe != null)
+        {
+            DownSwipe();
+        }
         else
         {
             if (Clicked != null)

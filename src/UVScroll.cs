@@ -45,10 +45,10 @@ public class UVScroll : MonoBehaviour {
                     uvOffset = Vector2.zero;
                 }
 
-                if (m_Timer < 0f)
+                if ((Duration > 0f) && (m_Timer < 0f))
                 {
                     m_Timer = Duration + Delay;
-                    Running = false;
+                    Running = AutoDisable; // an auto-disabled scroll plays again when enabled
                     uvOffset = Vector2.zero;
 
                     if (AutoDisable == true)

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -144,6 +145,11 @@ public class BookJobTests : BookTest
 
         Open(0, "parent");
         Assert.True(Singleton<SoundManager>.Instance.IsVoiceMuted());
+
+        StartPlayer();
+        typeof(LocalisedText).GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Run("key Escape");
+        Assert.False(Singleton<SoundManager>.Instance.IsVoiceMuted());
     }
 
     [Fact]

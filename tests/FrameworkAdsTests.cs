@@ -52,16 +52,18 @@ public class FrameworkAdsTests : EngineTest
     {
         AdManager_AutoShow ads = Singleton<AdManager_AutoShow>.Instance;
         ads.ExplicitStart(null, null, null, null);
-        var answers = new List<bool>();
-        RewardedCallback record = (ok, id, value, data) => answers.Add(ok);
+        RewardedCallback record = (ok, id, value, data) => { };
 
         ads.ShowRewarded(record, null);
+        var ready = new FakeProvider();
+        Providers<List<IAdProvider>>(ads)[0] = ready;
         ads.ShowRewarded(record, null);
-        Assert.Empty(answers);
+        ads.ShowRewarded(record, null);
+        Assert.Single(ready.Shown);
         EngineHost.Run(10.5f);
         ads.ShowRewarded(record, null);
 
-        Assert.Equal(new[] { false }, answers);
+        Assert.Equal(new[] { "rewarded", "rewarded" }, ready.Shown);
     }
 
     [Fact]
@@ -69,6 +71,7 @@ public class FrameworkAdsTests : EngineTest
     {
         AdManager_AutoShow ads = Singleton<AdManager_AutoShow>.Instance;
         ads.ExplicitStart("admob", null, null, null);
+        Assert.NotNull(typeof(AdmobProvider).GetField("m_Interstitial", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ads.GetProvider(AdManager_AutoShow.AdProvider.ADMOB)));
         ads.minimumSecondsBetweenInterstitial = 5f;
         var ready = new FakeProvider();
         Providers<List<IAdProvider>>(ads)[0] = ready;
@@ -81,9 +84,9 @@ public class FrameworkAdsTests : EngineTest
         Assert.False(ads.IsInterstitialReady());
         ads.ShowInterstitial();
         EngineHost.Run(1.5f);
-        Assert.True(ads.IsInterstitialReady());
+        ads.ShowInterstitial();
 
-        Assert.Equal(new[] { "interstitial" }, ready.Shown);
+        Assert.Equal(new[] { "interstitial", "interstitial" }, ready.Shown);
         Assert.Contains("Error: An AdMob ID is specified, but _ADMOB not defined!", EngineHost.Logs);
     }
 

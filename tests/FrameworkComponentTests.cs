@@ -17,9 +17,13 @@ public class FrameworkComponentTests : EngineTest
         SwipeDetector.Left left = () => seen.Add("left");
         SwipeDetector.Right right = () => seen.Add("right");
         SwipeDetector.Click click = p => seen.Add("click " + p.x + "," + p.y);
+        SwipeDetector.Up up = () => seen.Add("up");
+        SwipeDetector.Down down = () => seen.Add("down");
         SwipeDetector.LeftSwipe += left;
         SwipeDetector.RightSwipe += right;
         SwipeDetector.Clicked += click;
+        SwipeDetector.UpSwipe += up;
+        SwipeDetector.DownSwipe += down;
         try
         {
             EngineHost.Frame();
@@ -27,16 +31,20 @@ public class FrameworkComponentTests : EngineTest
             EngineHost.Swipe(500, 500, 1000, 500);
             EngineHost.Swipe(1000, 500, 1300, 500);
             EngineHost.Click(300, 400);
-            EngineHost.Run(0.5f);
+            EngineHost.Swipe(500, 200, 500, 900);
+            EngineHost.Swipe(500, 900, 500, 200);
+            EngineHost.Run(1f);
         }
         finally
         {
             SwipeDetector.LeftSwipe -= left;
             SwipeDetector.RightSwipe -= right;
             SwipeDetector.Clicked -= click;
+            SwipeDetector.UpSwipe -= up;
+            SwipeDetector.DownSwipe -= down;
         }
 
-        Assert.Equal(new[] { "left", "right", "click 1300,500", "click 300,400" }, seen);
+        Assert.Equal(new[] { "left", "right", "click 1300,500", "click 300,400", "up", "down" }, seen);
     }
 
     [Theory]
@@ -96,9 +104,17 @@ public class FrameworkComponentTests : EngineTest
         Assert.InRange(surface.material.mainTextureOffset.x, 0.3f, 0.4f);
         EngineHost.Run(1f);
 
-        Assert.False(scroll.Running);
         Assert.False(scroll.gameObject.activeSelf);
         Assert.Equal(0.1f, surface.material.mainTextureOffset.x, 2);
+
+        scroll.gameObject.SetActive(true);
+        EngineHost.Run(1.5f);
+        Assert.InRange(surface.material.mainTextureOffset.x, 0.3f, 0.4f);
+
+        UVScroll delayed = Scroller(new Vector2(0.5f, 0f), 1f);
+        EngineHost.Run(1.5f);
+        Assert.True(delayed.Running);
+        Assert.InRange(delayed.GetComponent<MeshRenderer>().material.mainTextureOffset.x, 0.3f, 0.4f);
     }
 
     [Fact]

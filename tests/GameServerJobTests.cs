@@ -77,6 +77,7 @@ public class GameServerJobTests : GameServerTest
         string bobFacebook = NewProfile(gs, "Bob");
         string bobId = gs.UserId, bobCode = gs.FriendCode;
         string aliceFacebook = NewProfile(gs, "Alice");
+        Assert.Null(gs.GetFriend(bobId));
 
         Ok(gs.AddFriend(bobCode));
         Assert.Equal("Bob", gs.GetFriend(bobId).Nickname);

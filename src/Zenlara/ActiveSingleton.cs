@@ -1,6 +1,6 @@
 /*
  * Holds one static instance of T per closed generic type: each component's Start sets it when no
- * other object holds it, and OnDestroy clears it. Callers read instance, or check ready first to
+ * other object holds it, and the instance's OnDestroy clears it. Callers read instance, or check ready first to
  * avoid getting null.
  */
 using UnityEngine;
@@ -46,7 +46,9 @@ namespace Zenlara {
 
 		protected virtual void OnDestroy () {
 			lock (_lock) {
-				_instance = null;
+				if (_instance == this) {
+					_instance = null;
+				}
 			}
 		}
 	}

@@ -142,6 +142,10 @@ namespace Zenlara
         }
         public GameServerFriend     GetFriend( string _UserId )
         {
+            if ( m_Friends == null )
+            {
+                return null;
+            }
             foreach ( var friend in m_Friends )
             {
                 if ( friend.UserId == _UserId )
@@ -545,7 +549,6 @@ namespace Zenlara
         public GameServerRequest     SecureProfileEmail( string _Email, string _Password, GameServerRequest.ResultHandler _Handler = null )
         {
             var _params = new Dictionary< string, object >( );
-            m_Email = _Email;
             _params[ "email" ] = _Email;
             _params[ "password" ] = _Password;
 
@@ -911,6 +914,8 @@ namespace Zenlara
                 {
                     case "secureProfile":
                     m_LastAuthMethod = EAuthMethod.EMAIL;
+                    m_Email = (string)( (Dictionary< string, object >)req.Parameters[ "params" ] )[ "email" ];
+                    PlayerPrefs.SetString( _EMAIL, m_Email );
                     break;
                     case "secureProfileByFb":
                     m_LastAuthMethod = EAuthMethod.FACEBOOK;

@@ -22,6 +22,7 @@ public class IAPManager : MonoBehaviour
     // Find an IAP item by UID
     public static IAPItemRsc FindItem(string _UID)
     {
+        if(m_IAPResources == null) { return null; }
         foreach(IAPItemRsc _Item in m_IAPResources)
         {
             if(_Item.UID == _UID) { return _Item; }
@@ -173,7 +174,7 @@ public class IAPManager : MonoBehaviour
     // Called on object kill. Clear singleton
     protected virtual void OnDestroy()
     {
-        lock(m_InstanceLock) { m_Instance = null; }
+        lock(m_InstanceLock) { if(m_Instance == this) { m_Instance = null; } }
     }
 
     // Called before Start(). Keep the object alive across scenes.

@@ -59,13 +59,12 @@ namespace Zenlara.Ads {
 			m_Providers = new Dictionary<AdProvider, IAdProvider> ();
 			m_Providers.Add (AdProvider.APPODEAL, new AppodealProvider (AppodealAppKey));
 			m_Providers.Add (AdProvider.ADDEALS, new AdDealsProvider (AdDealsAppId, AdDealsAppSecret));
+			m_Ready = true;
 
 			CacheInterstitial ();
 			CacheRewarded ();
 			CacheNonSkippablevideo ();
 			CacheSkippablevideo ();
-
-			m_Ready = true;
 		}
 
 		/// <summary>

@@ -66,10 +66,9 @@ namespace Zenlara.Ads
 				m_InterstitialCD = 3.0f;
 				m_CurrentRewardProvider = AdProvider.ADCOLONY;
 				m_RewardedCD = 0.0f;
+				m_Ready = true;
 				CacheInterstitial();
 				CacheRewarded();
-
-				m_Ready = true;
 			}
 		}
 
@@ -90,7 +89,7 @@ namespace Zenlara.Ads
 			if (m_Ready && m_InterstitialCD <= 0)
 			{
 				IAdProvider provider = null;
-				if ((int)m_CurrentInterProvider < m_Providers.Count)
+				if ((int)m_CurrentInterProvider < m_Providers.Count && m_Providers[(int)m_CurrentInterProvider].IsInterstitialReady())
 				{
 					provider = m_Providers[(int)m_CurrentInterProvider];
 				}
@@ -211,7 +210,7 @@ namespace Zenlara.Ads
 				return;
 					
 			IAdProvider provider = null;
-			if ((int)m_CurrentRewardProvider < m_Providers.Count)
+			if ((int)m_CurrentRewardProvider < m_Providers.Count && m_Providers[(int)m_CurrentRewardProvider].IsRewardedReady())
 			{
 				provider = m_Providers[(int)m_CurrentRewardProvider];
 			}
