@@ -64,40 +64,40 @@ public static class Program
     // Runs one typed command and the frames after it; false when the line can't be read.
     public static bool Execute(string line)
     {
-        string[] w = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-        float[] n = w.Skip(1).Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN).ToArray();
-        bool numbers = n.All(v => !float.IsNaN(v));
+        string[] words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        float[] values = words.Skip(1).Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : float.NaN).ToArray();
+        bool numbers = values.All(v => !float.IsNaN(v));
         KeyCode key;
-        switch (w[0])
+        switch (words[0])
         {
-            case "wait" when n.Length == 1 && numbers:
-                EngineHost.Run(n[0]);
+            case "wait" when values.Length == 1 && numbers:
+                EngineHost.Run(values[0]);
                 return true;
-            case "click" when n.Length == 2 && numbers:
-                EngineHost.Click(n[0], n[1]);
+            case "click" when values.Length == 2 && numbers:
+                EngineHost.Click(values[0], values[1]);
                 break;
-            case "swipe" when n.Length == 4 && numbers:
-                EngineHost.Swipe(n[0], n[1], n[2], n[3]);
+            case "swipe" when values.Length == 4 && numbers:
+                EngineHost.Swipe(values[0], values[1], values[2], values[3]);
                 break;
-            case "press" when w.Length == 2:
-                Press(GameObject.Find(w[1]), w[1]);
+            case "press" when words.Length == 2:
+                Press(GameObject.Find(words[1]), words[1]);
                 break;
-            case "thumb" when n.Length == 1 && numbers:
+            case "thumb" when values.Length == 1 && numbers:
                 Controller c = UnityEngine.Object.FindObjectOfType<Controller>();
-                int index = (int)n[0] - 1;
-                Press(c != null && index >= 0 && index < c.thumbContent.transform.childCount ? c.thumbContent.transform.GetChild(index).gameObject : null, "thumb " + w[1]);
+                int index = (int)values[0] - 1;
+                Press(c != null && index >= 0 && index < c.thumbContent.transform.childCount ? c.thumbContent.transform.GetChild(index).gameObject : null, "thumb " + words[1]);
                 break;
-            case "key" when w.Length == 2 && Enum.TryParse(w[1], true, out key):
+            case "key" when words.Length == 2 && Enum.TryParse(words[1], true, out key):
                 EngineHost.PressKey(key);
                 break;
-            case "lang" when w.Length == 2:
-                LocalisedText.Instance.Init(w[1], true);
+            case "lang" when words.Length == 2:
+                LocalisedText.Instance.Init(words[1], true);
                 break;
-            case "load" when w.Length == 2:
-                SceneManager.LoadScene(w[1]);
+            case "load" when words.Length == 2:
+                SceneManager.LoadScene(words[1]);
                 break;
-            case "resize" when n.Length == 2 && numbers:
-                EngineHost.Resize((int)n[0], (int)n[1]);
+            case "resize" when values.Length == 2 && numbers:
+                EngineHost.Resize((int)values[0], (int)values[1]);
                 break;
             default:
                 return false;

@@ -6,7 +6,7 @@ using UnityStandIn;
 using Xunit;
 using Zenlara;
 
-// One test a book job (PLAN.md, jobs 1 to 13), each run from the player's start as a user runs it.
+// One test for each thing a reader does with the book, each run from the player's start as a user runs it.
 public class BookJobTests : BookTest
 {
     [Fact]

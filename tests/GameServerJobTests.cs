@@ -9,7 +9,7 @@ using Zenlara;
 using EAuth = Zenlara.GameServer.EAuthMethod;
 using NType = Zenlara.GameServerNotification.EType;
 
-// Jobs 14 to 20: GameServer and ServerTimer called as a game script calls them, against the stand-in.
+// GameServer and ServerTimer called as a game script calls them, against the stand-in.
 [Collection("GameServer")]
 public class GameServerJobTests : GameServerTest
 {

@@ -11,7 +11,7 @@ using Zenlara;
 using Code = Zenlara.GameServerRequest.EErrorCode;
 using TState = Zenlara.ServerTimer.EState;
 
-// The rules, branches and error paths that jobs 14 to 20 rest on.
+// The rules, branches and error paths that the GameServer and ServerTimer jobs rest on.
 [Collection("GameServer")]
 public class GameServerRuleTests : GameServerTest
 {
