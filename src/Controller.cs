@@ -1156,8 +1156,7 @@ public class Controller : MonoBehaviour
     Vector3 ConvertScreenSpacePositionToImageSpacePosition(Vector3 position)
     {
         Vector3 mousePos = Camera.main.ScreenToWorldPoint(position);
-        Vector3 newPos = ConvertWorldSpacePostionToImagePosition(mousePos);
-        return newPos;
+        return ConvertWorldSpacePostionToImagePosition(mousePos);
     }
 
     // Verification events types

@@ -434,8 +434,7 @@ namespace Zenlara
             var minuteInHour = Convert.ToInt32( hour[ 1 ] );
             var secondInMinute = Convert.ToInt32( hour[ 2 ] );
 
-            var date = new DateTime( year, month, dayInMonth, hourInDay, minuteInHour, secondInMinute );
-            return date;
+            return new DateTime( year, month, dayInMonth, hourInDay, minuteInHour, secondInMinute );
         }
         #endregion
 
